@@ -55,16 +55,18 @@ public sealed class LaunchTests : IDisposable
     {
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "acad.exe"), Path.Combine(_installDir, "acad.exe"));
         var log = Path.Combine(_installDir, "acad.log");
+        string Logged() => File.Exists(log) ? File.ReadAllText(log) : "";
 
         new Services.CadLauncher().StartCad(Installation);
 
+        // The log may exist before its line is written, so the wait is for the line itself.
         var clock = Stopwatch.StartNew();
-        while (!File.Exists(log) && clock.Elapsed < TimeSpan.FromSeconds(30))
+        while (!Logged().Contains(_installDir) && clock.Elapsed < TimeSpan.FromSeconds(30))
         {
             Thread.Sleep(100);
         }
 
-        Assert.Contains(_installDir, File.ReadAllText(log));
+        Assert.Contains(_installDir, Logged());
     }
 
     [Fact]
