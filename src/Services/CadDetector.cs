@@ -79,8 +79,7 @@ public sealed class CadDetector
                     continue;
                 }
 
-                var normalizedPath = installPath.Trim();
-                var installation = new CadInstallation(displayName.Trim(), versionKeyName, productKeyName, normalizedPath);
+                var installation = new CadInstallation(displayName.Trim(), versionKeyName, productKeyName, installPath.Trim());
                 results[installation.Identifier] = installation;
             }
         }
